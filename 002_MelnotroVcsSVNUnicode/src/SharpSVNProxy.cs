@@ -506,7 +506,7 @@ namespace Melnotro.Vcs.SVN.Unicode
                                 string fullPath = svnStatusEventArgs.FullPath;
                                 if (svnStatusEventArgs.NodeKind == SharpSvn.SvnNodeKind.Directory)
                                 {
-                                    fullPath = Utils.AddSlash(fullPath, '\\');
+                                    fullPath = Utils.AddSlash(fullPath, Path.DirectorySeparatorChar);
                                 }
                                 IVcsBackgroundThreadHelper.ReportStatus(thread, vcsProject, fullPath, statSet);
                             }

@@ -1,4 +1,3 @@
-using Melnotro.Vcs.SVN.Unicode.Common;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -27,7 +27,7 @@ namespace Melnotro.Vcs.SVN.Unicode
             {
                 string workingDirSubName = vcsManager.GetSVNDblibWorkingDirectoryNameFromRepositoryPath(directory, repositoryURL);
                 workingDirSubName = vcsManager.GetState_SVNDbLibRepositoryWorkingFolder() + workingDirSubName;
-                if (workingDirSubName.IndexOf(fileName) == 0)
+                if (fileName.IndexOf(workingDirSubName) == 0)
                 {
                     baseWorkingDirectory = workingDirSubName;
                     repositoryDirectory = directory;
@@ -308,7 +308,7 @@ namespace Melnotro.Vcs.SVN.Unicode
             int status = -15;
             SVNConnectionString connectionString = CreateConnectionString(repositoryAddress, localDirectory);
 
-            if (SVNProxy.GetInstance(null).Update(connectionString, new VcsFileNames(), false, true)) { status = 0; }
+            if (SVNProxy.GetInstance(null).BringToDate(connectionString)) { status = 0; }
             
             return status;
         }

@@ -1,7 +1,3 @@
-using DevExpress.Data;
-using DevExpress.LookAndFeel;
-using DevExpress.Skins;
-using DevExpress.XtraEditors;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -285,16 +281,27 @@ namespace Melnotro.Vcs.SVN.Unicode
 
         public bool Download(SVNConnectionString connectionString, string fileName)
         {
-            return false;
+            string dummy;
+            bool bSuccess = connectionString.SharpSVNProxy.Export(connectionString.ExportTo_URL(fileName), connectionString.WorkingCopyFullPath, out dummy);
+            if (!bSuccess)
+                Utils.ShowError(dummy, "SVN Error");
+            return bSuccess;
         }
         public bool ShallowCheckOut(SVNConnectionString connectionString)
         {
-            return false;
+            return Checkout(connectionString, true, false);
         }
 
         public string Import(SVNConnectionString connectionString, string directory, string comment)
         {
-            return string.Empty;
+            string dummy;
+            if (!connectionString.SharpSVNProxy.CreateDirectory(connectionString.ExportTo_URL(""), comment, out dummy))
+                return dummy;
+
+            IVcsFileNames fileNames = new VcsFileNames();
+            foreach (string fileName in Directory.GetFiles(directory, "*", SearchOption.AllDirectories))
+                fileNames.Add(fileName);
+            return AddFiles(connectionString, comment, fileNames, true);
         }
 
         public string Export(SVNConnectionString connectionString, string fileName, string directory)
@@ -309,15 +316,23 @@ namespace Melnotro.Vcs.SVN.Unicode
 
         public string ExportFolder(SVNConnectionString connectionString, string directory, bool logError, SvnRunFlags flags)
         {
-            return string.Empty;
+            string dummy;
+            bool bSuccess = connectionString.SharpSVNProxy.Export(connectionString.ExportTo_URL(""), directory, out dummy);
+            if (logError && !bSuccess)
+                Utils.ShowError(dummy, "SVN Error");
+            return bSuccess ? string.Empty : dummy;
         }
 
         public string DeleteInRepository(SVNConnectionString connectionString, List<string> repositoryFullPaths, string comment)
         {
-            return string.Empty;
+            string reply = string.Empty;
+            foreach (string repositoryFullPath in repositoryFullPaths)
+                if (!connectionString.SharpSVNProxy.RemoveDirectory(repositoryFullPath, comment, out reply))
+                    break;
+            return reply;
         }
 
-        public string AddFiles(SVNConnectionString connectionString, string comment, IVcsFileNames fileNames, bool commit)
+        public string AddFiles(SVNConnectionString connectionString, string comment, IVcsFileNames fileNames, bool commit = true)
         {
             string reply = string.Empty;
             bool PErrorReply = false;
@@ -803,7 +818,7 @@ namespace Melnotro.Vcs.SVN.Unicode
 
                 // Added For AD09->AD06
                 if (path.StartsWith("///"))
-                    path = path.Substring(3);
+                    path = path.Substring(Path.DirectorySeparatorChar == '/' ? 2 : 3);
             }
             else
             {
@@ -852,7 +867,7 @@ namespace Melnotro.Vcs.SVN.Unicode
 
                 // New Condition fixes Limited CD Open Local Folder Project
                 if (path.StartsWith("\\"))
-                    return "file:" + SVNUtil.BackSlashesToSlashes(path);
+                    return "file:" + (Path.DirectorySeparatorChar == '/' ? "//" : "") + SVNUtil.BackSlashesToSlashes(path);
                 else
                     return "file:///" + SVNUtil.BackSlashesToSlashes(path);
             }
@@ -991,7 +1006,7 @@ namespace Melnotro.Vcs.SVN.Unicode
         public bool List(SVNConnectionString connectionString, string repositoryFullPath, List<string> files, bool recursive = false)
         {
             string reply;
-            IVcsFileNames tempFiles = connectionString.SharpSVNProxy.GetList(connectionString.ExportTo_URL(""), recursive, out reply);
+            IVcsFileNames tempFiles = connectionString.SharpSVNProxy.GetList(repositoryFullPath, recursive, out reply);
             if (tempFiles != null)
             {
                 for (int I = 0, count = tempFiles.GetCount(); I < count; I++)

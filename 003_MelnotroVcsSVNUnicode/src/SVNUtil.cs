@@ -87,7 +87,7 @@ namespace Melnotro.Vcs.SVN.Unicode
             if (String.IsNullOrEmpty(directoryFullPath))
                 return result;
 
-            if (directoryFullPath.IndexOf('\\') >= 0)
+            if (directoryFullPath.IndexOf(Path.DirectorySeparatorChar) >= 0)
             {
                 if (Directory.Exists(Path.Combine(directoryFullPath, ".svn")))
                 {
@@ -131,11 +131,11 @@ namespace Melnotro.Vcs.SVN.Unicode
         public static String IncludeTrailingPathDelimiter(String s)
         {
             if (String.IsNullOrEmpty(s))
-                return "\\";
+                return Path.DirectorySeparatorChar.ToString();
 
             String result = s;
-            if (!result.EndsWith("\\"))
-                result += '\\';
+            if (!result.EndsWith(Path.DirectorySeparatorChar.ToString()))
+                result += Path.DirectorySeparatorChar;
 
             return result;
         }

@@ -380,6 +380,7 @@ namespace Melnotro.Vcs.SVN.Unicode
 
         protected override void LinkLocalFolderImpl(string localFolderFullPath)
         {
+            SVNProxy.GetInstance().LinkLocalFolder(connectionString, localFolderFullPath);
         }
 
         protected override void BringToDateImpl(string localFolderFullPath)

@@ -1,0 +1,8 @@
+namespace Melnotro.Vcs.SVN.Unicode
+{
+    public enum AddedFileReturn
+    {
+        afrFailed,
+        afrSuccess,
+    }
+}

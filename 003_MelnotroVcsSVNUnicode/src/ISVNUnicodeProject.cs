@@ -1,0 +1,7 @@
+namespace Melnotro.Vcs.SVN.Unicode
+{
+    public interface ISVNUnicodeProject
+    {
+        SVNConnectionString GetConnectionString();
+    }
+}
