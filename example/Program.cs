@@ -109,7 +109,7 @@ namespace Melnotro.Vcs.SVN.Unicode.Example
                 case "checkout-silently": { IVcsProject p = Project(null); p.SetAuxProj(a[0]); p.SetLocalProj(a[1]); Print(p.CheckoutProjectSilently()); } break;
                 // design vaults
                 case "vault-add": VaultAdd(a); break;
-                case "vaults": for (int i = 0; i < provider.RegisteredDesignVaultCount(); i++) Print(VaultText((IVcsDesignVault)provider.Internal_GetRegisteredDesignVault(i)), "status: " + ((IVcsDesignVault)provider.Internal_GetRegisteredDesignVault(i)).Status()); break;
+                case "vaults": for (int i = 0; i < provider.RegisteredDesignVaultCount(); i++) { IVcsDesignVault v = (IVcsDesignVault)provider.Internal_GetRegisteredDesignVault(i); Print(VaultText(v), v.Status()); } break;
                 case "vault-edit": VaultEdit(a[0]); break;
                 case "vault-create": Print(Vault(a[0]).CommitCreation()); break;
                 case "vault-import": Print(Vault(a[0]).Import(Project(a[3]), a[1], a[2], Files(a, 3), "Imported")); break;

@@ -42,37 +42,19 @@ namespace SharpSvn
         }
 
         /// <summary>
-        /// One argument of ProcessStartInfo.Arguments. Mono on Unix splits that string by shell rules, where inside
-        /// double quotes only " \ $ ` need a backslash; .NET on Windows splits it by the C runtime's rules.
+        /// One argument of ProcessStartInfo.Arguments: Mono on Unix splits that string by shell rules, where inside
+        /// double quotes only " \ $ ` need a backslash.
         /// </summary>
         private static string Quote(string argument)
         {
             StringBuilder quoted = new StringBuilder("\"");
-            if (Path.DirectorySeparatorChar == '/')
+            foreach (char c in argument)
             {
-                foreach (char c in argument)
+                if (c == '"' || c == '\\' || c == '$' || c == '`')
                 {
-                    if (c == '"' || c == '\\' || c == '$' || c == '`')
-                    {
-                        quoted.Append('\\');
-                    }
-                    quoted.Append(c);
+                    quoted.Append('\\');
                 }
-            }
-            else
-            {
-                int backslashes = 0;
-                foreach (char c in argument)
-                {
-                    if (c == '\\')
-                    {
-                        backslashes++;
-                        continue;
-                    }
-                    quoted.Append('\\', c == '"' ? backslashes * 2 + 1 : backslashes).Append(c);
-                    backslashes = 0;
-                }
-                quoted.Append('\\', backslashes * 2);
+                quoted.Append(c);
             }
             return quoted.Append('"').ToString();
         }
@@ -431,7 +413,7 @@ namespace SharpSvn
                 string uuid = (string)repository?.Element("uuid");
                 info.Add(new SvnInfoEventArgs
                 {
-                    Path = (string)entry.Attribute("path"),
+                    Path = target is SvnPathTarget ? System.IO.Path.GetFullPath((string)entry.Attribute("path")) : (string)entry.Attribute("path"),
                     Uri = ToUri((string)entry.Element("url"), (string)entry.Attribute("kind") == "dir"),
                     RepositoryRoot = ToUri((string)repository?.Element("root"), true),
                     RepositoryIdValue = uuid,
