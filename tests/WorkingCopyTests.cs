@@ -74,6 +74,9 @@ namespace Melnotro.Vcs.SVN.Unicode.Tests
             Assert.Equal(Set(VCS_REPOSITORY, VCS_MODIFIED), Set(Project(a).Internal_GetStatusWithPrefetch(a, thread)));
             Assert.Equal(Set(VCS_REPOSITORY, VCS_ADDED), Set(thread.Statuses[b].ToArray()));
             Assert.Equal(Set(VCS_REPOSITORY), Set(thread.Statuses[P("wc") + "/"].ToArray()));
+            string loose = Write(P("plain", "c.txt"), "c");
+            Assert.Empty(Set(Project(loose).Internal_GetStatusWithPrefetch(loose, thread)));
+            Assert.Empty(thread.Statuses[loose]);
 
             string[] lines = null;
             Answer<SVNPropertiesForm>(f => lines = f.linesEdit.Lines);

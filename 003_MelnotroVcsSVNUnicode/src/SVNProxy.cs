@@ -718,7 +718,7 @@ namespace Melnotro.Vcs.SVN.Unicode
 
             thread.ReportStatus(vcsProject, fileDirectory, new TVCSStatusSet());
 
-            fileDirectory = Utils.AddSlash(fileDirectory, '\\');
+            fileDirectory = Utils.AddSlash(fileDirectory, Path.DirectorySeparatorChar);
             string[] files = System.IO.Directory.GetFiles(fileDirectory);
 
             foreach (string filePathName in files)
