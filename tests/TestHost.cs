@@ -16,7 +16,8 @@ namespace Melnotro.Vcs.SVN.Unicode.Tests
 {
     // The host's part, as the example does it: a stand-in client with its options in a temporary INI file and a new
     // SVNProvider registered with its VersionControl manager; every test works in a temporary folder of its own.
-    // Prompts read Console.In (no answer is "no") and messages go to Output.
+    // Prompts read Console.In (no answer is "no") and messages go to Output. HOME is that folder too, so the
+    // credentials that svn keeps stay with the test.
     public abstract class TestHost : IDisposable
     {
         protected readonly string Folder = Path.Combine(Path.GetTempPath(), "svnplugin-" + Guid.NewGuid().ToString("N"));
@@ -26,10 +27,12 @@ namespace Melnotro.Vcs.SVN.Unicode.Tests
         protected string Url;
         private readonly TextReader stdin = Console.In;
         private readonly TextWriter stdout = Console.Out;
+        private readonly string home = Environment.GetEnvironmentVariable("HOME");
 
         protected TestHost()
         {
             Directory.CreateDirectory(Folder);
+            Environment.SetEnvironmentVariable("HOME", Folder);
             Client = new Client(Path.Combine(Folder, "Melnotro.ini"));
             GlobalVars.Client = Client;
             Client.VersionControl.RegisterProvider(TProviderType.PT_SVN, Provider);
@@ -134,8 +137,9 @@ namespace Melnotro.Vcs.SVN.Unicode.Tests
             Console.SetIn(new StringReader(lines));
         }
 
-        // Answers the next modal dialog of type T from inside its modal loop; a dialog that fill leaves open is cancelled
-        protected static void Answer<T>(Action<T> fill) where T : Form
+        // Answers the next modal dialog of type T from inside its modal loop; a dialog that fill leaves open is cancelled.
+        // With every, each such dialog is answered until the timer returned is disposed.
+        protected static System.Windows.Forms.Timer Answer<T>(Action<T> fill, bool every = false) where T : Form
         {
             System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 50 };
             timer.Tick += delegate
@@ -143,8 +147,8 @@ namespace Melnotro.Vcs.SVN.Unicode.Tests
                 T form = Application.OpenForms.OfType<T>().FirstOrDefault(f => f.Visible);
                 if (form == null)
                     return;
-                timer.Stop();
-                timer.Dispose();
+                if (!every)
+                    timer.Dispose();
                 try { fill(form); }
                 finally
                 {
@@ -153,12 +157,14 @@ namespace Melnotro.Vcs.SVN.Unicode.Tests
                 }
             };
             timer.Start();
+            return timer;
         }
 
         public virtual void Dispose()
         {
             Console.SetOut(stdout);
             Console.SetIn(stdin);
+            Environment.SetEnvironmentVariable("HOME", home);
             try { Directory.Delete(Folder, true); } catch (IOException) { } catch (UnauthorizedAccessException) { }
         }
     }

@@ -37,6 +37,33 @@ namespace Melnotro.Vcs.SVN.Unicode.Tests
             SVNPreferences.GetInstance().DontShowSvnVersionWarning = false;
         }
 
+        [Fact]
+        public void DesignVault_WithoutItsPassword_WorksOnceSvnHasAcceptedTheCredentials()
+        {
+            CreateRepository("boards");
+            File.WriteAllText(P("boards", "conf", "svnserve.conf"), "[general]\nanon-access = none\nauth-access = write\npassword-db = passwd\n");
+            File.WriteAllText(P("boards", "conf", "passwd"), "[users]\nalice = s3cret\n");
+            using (SvnServe server = new SvnServe(Folder))
+            {
+                Url = "svn://127.0.0.1:" + server.Port + "/boards";
+                IVcsDesignVault vault = Vault("Boards", Url);
+                vault.SetUserName("alice");
+                Answer<LoginForm>(f => { });
+                Assert.Contains("E170001", vault.Status());
+                string shown = null;
+                Answer<LoginForm>(f => { shown = f.userNameEdit.Text; f.passwordEdit.Text = "s3cret"; f.Accept(); });
+                Assert.Equal("", vault.Status());
+                Assert.Equal("alice", shown);
+
+                bool asked = false;
+                string file = Write(P("src", "board.PcbDoc"), "board");
+                using (Answer<LoginForm>(f => asked = true, true))
+                    Assert.Equal("", vault.Import(Project(file), "", P("src"), Names(file), "import"));
+                Assert.False(asked);
+                Assert.Equal(new[] { "board.PcbDoc" }, List(""));
+            }
+        }
+
         [Theory]
         [InlineData(TCreateKind.ckDefaultWorkingCopy)]
         [InlineData(TCreateKind.ckPersonalDesignVault)]

@@ -81,20 +81,15 @@ namespace Melnotro.Vcs.SVN.Unicode
 
         #region Exposed methods
         /// <summary>
-        /// Gives the credentials to Subversion: the given user name and password when a user name is given, else
-        /// what the user types in the dialog; Cancel in the dialog cancels the request.
+        /// Gives Subversion what the user types in the dialog, which shows the given user name and password (they were
+        /// refused or are missing); Cancel in the dialog cancels the request.
         /// </summary>
         public static void Login(SharpSvn.SvnUserNamePasswordEventArgs args, string userName, string password, string uri)
         {
-            if (!String.IsNullOrEmpty(userName))
-            {
-                args.UserName = userName;
-                args.Password = password;
-                return;
-            }
-
             using (LoginForm form = new LoginForm(uri))
             {
+                form.userNameEdit.Text = userName;
+                form.passwordEdit.Text = password;
                 if (form.ShowDialog() == DialogResult.OK)
                 {
                     args.UserName = form.UserName;

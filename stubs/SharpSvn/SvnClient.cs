@@ -513,7 +513,8 @@ namespace SharpSvn
                 List<string> arguments = new List<string>(command) { "--non-interactive" };
                 if (authentication.UserName != null)
                 {
-                    arguments.AddRange(new[] { "--username", authentication.UserName, "--password", authentication.Password ?? String.Empty, "--no-auth-cache" });
+                    arguments.AddRange(new[] { "--username", authentication.UserName, "--password", authentication.Password ?? String.Empty,
+                        "--config-option", "servers:global:store-plaintext-passwords=yes" }); // svn keeps what works, as SharpSvn
                 }
 
                 string error;
