@@ -23,7 +23,7 @@ namespace Melnotro.Vcs.SVN.Unicode.Example
             "project: status <file> | prefetch <file> | properties <file> | add <comment> <file>... | link <dir> | commit <comment> <file>...",
             "  update <file>... | bring-to-date <dir> | lock <comment> <file>... | unlock <file>... | remove <comment> <file>...",
             "  delete <file>... | revert <file>... | rename <old> <new> | log <file> | get-revision <file> <revision> <to file> | unique-id <file>",
-            "  resolve <file>... | export-file <file> <dir> | cleanup <dir> | ls <dir> | location <dir> | supports <file>",
+            "  resolve <file>... | export-file <file> <dir> | cleanup <file> | ls <dir> | location <dir> | supports <file>",
             "  checkout-project <vault> <path> <dir> | checkout-silently <url> <dir>",
             "design vaults: vault-add <name> <url> [<user> <password>] | vaults | vault-edit <name> | vault-create <name>",
             "  vault-import <name> <path> <dir> <file>... | vault-for <dir> | root <file>",
