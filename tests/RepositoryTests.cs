@@ -111,6 +111,11 @@ namespace Melnotro.Vcs.SVN.Unicode.Tests
             string y = Write(P("vsrc", "y.txt"), "y");
             Assert.Equal("", Vault("v", Url).Import(Project(y), "byVault", P("vsrc"), Names(y), "import"));
             Assert.Equal(new[] { "y.txt" }, List("byVault"));
+
+            RefuseBakFiles();
+            string bak = Write(P("bsrc", "y.bak"), "y");
+            Assert.Contains("No .bak files", Vault("v", Url).Import(Project(bak), "byVault", P("bsrc"), Names(bak), "import"));
+            Assert.Equal(new[] { "y.txt" }, List("byVault"));
         }
     }
 }

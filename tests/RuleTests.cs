@@ -1,3 +1,4 @@
+using System.Drawing;
 using System.IO;
 using System.Windows.Forms;
 using DXP;
@@ -70,8 +71,9 @@ namespace Melnotro.Vcs.SVN.Unicode.Tests
             File.Delete(files[2]);
             string added = Write(P("wc", "added.txt"), "added"), loose = Write(P("wc", "loose.txt"), "loose");
             Project(added).Add(Names(added), "", new TransportSet(0));
-            string stale = Write(P(CheckOut("other"), "stale.txt"), "newer");
+            string stale = Write(P(CheckOut("other"), "stale.txt"), "newer"), fresh = Write(P("other", "new", "deep", "fresh.txt"), "fresh");
             Provider.Commit(Url, P("other"), "newer", Names(stale));
+            Provider.AddFiles(Url, P("other"), "fresh", Names(fresh), true);
 
             Assert.Equal(Set(VCS_REPOSITORY), Status(files[0]));
             Assert.Equal(Set(VCS_REPOSITORY, VCS_MODIFIED), Status(files[1]));
@@ -79,6 +81,27 @@ namespace Melnotro.Vcs.SVN.Unicode.Tests
             Assert.Equal(Set(VCS_REPOSITORY, VCS_OUTOFDATE), Status(files[3]));
             Assert.Equal(Set(VCS_REPOSITORY, VCS_ADDED), Status(added));
             Assert.Empty(Status(loose));
+            Assert.Equal(Set(VCS_REPOSITORY, VCS_MISSING, VCS_OUTOFDATE), Status(P("wc", "new", "deep", "fresh.txt")));
+        }
+
+        [Fact]
+        public void FileNames_KeepTheValueOfEachName()
+        {
+            IVcsFileNames names = Names("a");
+            names.AddValue("b", 7);
+            names.Delete(0);
+            IVcsFileNames copy = Names();
+            copy.AddStrings(names);
+            Assert.Equal(new[] { "b" }, Items(copy));
+            Assert.Equal(7, copy.GetValues(0));
+        }
+
+        [Fact]
+        public void DelphiColors_SystemColorsByTheirWindowsIndex()
+        {
+            Assert.Equal(Color.FromKnownColor(KnownColor.Control), SVNUtil.DelphiColorToColor(0x8000000F));
+            Assert.Equal(Color.FromKnownColor(KnownColor.WindowText), SVNUtil.DelphiColorToColor(0x80000008));
+            Assert.Equal(Color.FromArgb(0x40, 0x80, 0xFF), SVNUtil.DelphiColorToColor(0x00FF8040));
         }
 
         [Fact]

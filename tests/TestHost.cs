@@ -76,6 +76,14 @@ namespace Melnotro.Vcs.SVN.Unicode.Tests
             return paths;
         }
 
+        // A pre-commit hook that refuses to add files named *.bak to the repository made by CreateRepository()
+        protected void RefuseBakFiles()
+        {
+            string hook = Write(P("repo", "hooks", "pre-commit"),
+                "#!/bin/sh\nif svnlook changed -t \"$2\" \"$1\" | grep -q '^A.*\\.bak$'; then echo 'No .bak files' >&2; exit 1; fi\n");
+            Process.Start("chmod", "+x \"" + hook + "\"").WaitForExit();
+        }
+
         protected static string Write(string path, string text)
         {
             Directory.CreateDirectory(Path.GetDirectoryName(path));

@@ -23,6 +23,11 @@ namespace Melnotro.Vcs.SVN.Unicode.Tests
             Assert.Equal(Set(VCS_REPOSITORY), Status(b));
             Project(a).LinkLocalFolder(Directory.CreateDirectory(P("wc", "linked")).FullName);
             Assert.Equal(new[] { "linked/", "sub/", "sub/deep/", "sub/deep/b.txt" }, List("", true));
+
+            RefuseBakFiles();
+            string bak = Write(P("wc", "notes.bak"), "notes");
+            Assert.Contains("No .bak files", Provider.AddFiles(Url, P("wc"), "add", Names(bak), true));
+            Assert.Empty(Status(bak));
         }
 
         [Fact]
@@ -110,7 +115,7 @@ namespace Melnotro.Vcs.SVN.Unicode.Tests
         [Fact]
         public void RemoveDeleteRevert_InTheWorkingCopyAndTheRepository()
         {
-            string[] files = WorkingCopy("a.txt", "b.txt", "c.txt", "old/x.txt");
+            string[] files = WorkingCopy("a.txt", "b.txt", "c.txt", "old/x.txt", "d.txt");
             string a = files[0], b = files[1], c = files[2];
             Assert.Equal(0, Project(a).Remove(Names(a), "remove"));
             Assert.True(File.Exists(a));
@@ -125,8 +130,15 @@ namespace Melnotro.Vcs.SVN.Unicode.Tests
             Assert.Equal("", Provider.Delete(Url, Names(c)));
             Assert.False(File.Exists(c));
 
+            // a file that cannot be moved aside (here: a file of the name it is moved to is there) is not removed
+            string d = files[4];
+            Write(d + ".$$$", "");
+            Project(d).Remove(Names(d), "remove");
+            Assert.Contains("could not be removed", Output.ToString());
+            Assert.Equal(Set(VCS_REPOSITORY), Status(d));
+
             Assert.Equal("", Provider.DeleteInRepository(Url, "gone", Names("old")));
-            Assert.Equal(new[] { "a.txt", "b.txt", "c.txt" }, List(""));
+            Assert.Equal(new[] { "a.txt", "b.txt", "c.txt", "d.txt" }, List(""));
         }
 
         [Fact]

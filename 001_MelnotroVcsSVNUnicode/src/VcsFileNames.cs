@@ -9,18 +9,21 @@ namespace Melnotro.Vcs.SVN.Unicode
     public class VcsFileNames : DXP.SupportService, DXP.IVcsFileNames
     {
         private System.Collections.ObjectModel.Collection<string> stringList = new System.Collections.ObjectModel.Collection<string>();
+        private System.Collections.ObjectModel.Collection<int> values = new System.Collections.ObjectModel.Collection<int>();
 
         #region IVcsFileNames Members
         [DispId(1024)]
         public void Clear()
         {
             stringList.Clear();
+            values.Clear();
         }
 
         [DispId(1025)]
         public void Add(string fileName)
         {
             stringList.Add(fileName);
+            values.Add(0);
         }
 
         [DispId(1026)]
@@ -36,19 +39,22 @@ namespace Melnotro.Vcs.SVN.Unicode
             for(int i = 0; i < count; i++)
             {
                 stringList.Add(fileNames.GetItems(i));
+                values.Add(fileNames.GetValues(i));
             }
         }
 
         [DispId(1027)]
         public void AddValue(string fileName, int value)
         {
-            stringList.Insert(value, fileName);
+            stringList.Add(fileName);
+            values.Add(value);
         }
 
         [DispId(1028)]
         public void Delete(int index)
         {
             stringList.RemoveAt(index);
+            values.RemoveAt(index);
         }
 
         [DispId(1029)]
@@ -66,7 +72,7 @@ namespace Melnotro.Vcs.SVN.Unicode
         [DispId(1031)]
         public int GetValues(int index)
         {
-            return 0;
+            return values[index];
         }
 
         [DispId(1032)]

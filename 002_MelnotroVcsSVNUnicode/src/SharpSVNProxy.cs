@@ -732,7 +732,7 @@ namespace Melnotro.Vcs.SVN.Unicode
                         uri = svnClient.GetUriFromWorkingCopy(dir);
                         if (uri == null)
                         {
-                            rest = Path.GetFileName(dir) + "/" + rest;
+                            rest = "/" + Path.GetFileName(dir) + rest;
                         }
                         dir = Path.GetDirectoryName(dir);
                     }

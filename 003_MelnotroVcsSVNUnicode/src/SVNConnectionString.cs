@@ -131,8 +131,9 @@ namespace Melnotro.Vcs.SVN.Unicode
                             List<PingReply> listOfResponses = new List<PingReply>();
                             foreach (var address in addresses)
                                 listOfResponses.Add(pingSender.Send(address));
+                            pingSender.Dispose();
                             {
-                                PingReply address = listOfResponses.OrderBy(o => o.RoundtripTime).FirstOrDefault();
+                                PingReply address = listOfResponses.Where(o => o.Status == IPStatus.Success).OrderBy(o => o.RoundtripTime).FirstOrDefault();
                                 if (address == null)
                                     networkRepositoryServer = value;
                                 else

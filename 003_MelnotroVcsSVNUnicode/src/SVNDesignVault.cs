@@ -31,7 +31,7 @@ namespace Melnotro.Vcs.SVN.Unicode
 
         protected override string ImportImpl(DXP.IVcsProject vcsProject, string path, string localPath, DXP.IVcsFileNames fileNames, string comment)
         {
-            string createError = string.Empty;
+            string createError = null; // stays null where the folder was there already, so a failed import keeps it
             if (!(vcsProject is ISVNUnicodeProject))
                 return "Can't import non-Unicode project into SVN Unicode Design Vault";
 

@@ -194,12 +194,13 @@ namespace Melnotro.Vcs.SVN.Unicode
             return AddAllDirectories(connectionString, relativePath, filesAndDirectoriesToCommit, directoriesToRevert);
         }
 
-        bool CommitAdded(SVNConnectionString connectionString, string comment, List<string> filesAndDirectoriesToCommit)
+        bool CommitAdded(SVNConnectionString connectionString, string comment, List<string> filesAndDirectoriesToCommit, out string reply)
         {
             IVcsFileNames fileNames = new VcsFileNames();
             foreach (string fileName in filesAndDirectoriesToCommit)
                 fileNames.Add(fileName);
-            return Commit(connectionString, comment, fileNames, true) == string.Empty;
+            reply = Commit(connectionString, comment, fileNames, true);
+            return reply == string.Empty;
         }
 
         bool RevertAdded(SVNConnectionString connectionString, string comment, List<string> filesAndDirectoriesToCommit)
@@ -365,7 +366,10 @@ namespace Melnotro.Vcs.SVN.Unicode
                     if (!filesAndDirectoriesToCommit.Contains(fileName))
                         filesAndDirectoriesToCommit.Add(fileName);
                 }
-                PErrorReply = !CommitAdded(connectionString, comment, filesAndDirectoriesToCommit);
+                string commitReply;
+                PErrorReply = !CommitAdded(connectionString, comment, filesAndDirectoriesToCommit, out commitReply);
+                if (PErrorReply)
+                    reply = commitReply;
             }
 
             if (PErrorReply)
@@ -423,6 +427,7 @@ namespace Melnotro.Vcs.SVN.Unicode
                         {
                             alreadyInUse.Add(fileName);
                             fileNames.Delete(i);
+                            continue;
                         }
                     }
 
@@ -474,7 +479,8 @@ namespace Melnotro.Vcs.SVN.Unicode
             List<string> filesAndDirectoriesToCommit = new List<string>();
             bool result = LinkLocalFolderNoCommit(connectionString, localFolderFullPath, filesAndDirectoriesToCommit, folderLinksCreated);
 
-            if (!(result && CommitAdded(connectionString, string.Empty, filesAndDirectoriesToCommit)))
+            string dummy;
+            if (!(result && CommitAdded(connectionString, string.Empty, filesAndDirectoriesToCommit, out dummy)))
             {
                 RevertAdded(connectionString, string.Empty, filesAndDirectoriesToCommit);
                 result = false;
@@ -760,7 +766,8 @@ namespace Melnotro.Vcs.SVN.Unicode
         public bool ExtractRevision(SVNConnectionString connectionString, string fileName, string revision, string revisionFileName, IVcsProject vcsProject)
         {
             IVcsManager dum = null;
-            SVNUtil.GetVcsManager(ref dum);
+            if (!SVNUtil.GetVcsManager(ref dum))
+                return false;
             string repositoryLocation = dum.GetLocationInRepository(vcsProject, Path.GetDirectoryName(fileName)) + '/' + Path.GetFileName(fileName);
 
             return connectionString.SharpSVNProxy.ExtractRevision(repositoryLocation, Int32.Parse(revision), revisionFileName);

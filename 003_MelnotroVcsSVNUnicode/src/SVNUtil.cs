@@ -210,6 +210,18 @@ namespace Melnotro.Vcs.SVN.Unicode
             return !String.IsNullOrEmpty(path) && path.IndexOfAny(Path.GetInvalidPathChars()) < 0;
         }
 
+        // The known colors in the order of the Windows system color indices (COLOR_SCROLLBAR = 0 ...); 25 is not used
+        static readonly KnownColor[] systemColors =
+        {
+            KnownColor.ScrollBar, KnownColor.Desktop, KnownColor.ActiveCaption, KnownColor.InactiveCaption, KnownColor.Menu,
+            KnownColor.Window, KnownColor.WindowFrame, KnownColor.MenuText, KnownColor.WindowText, KnownColor.ActiveCaptionText,
+            KnownColor.ActiveBorder, KnownColor.InactiveBorder, KnownColor.AppWorkspace, KnownColor.Highlight, KnownColor.HighlightText,
+            KnownColor.Control, KnownColor.ControlDark, KnownColor.GrayText, KnownColor.ControlText, KnownColor.InactiveCaptionText,
+            KnownColor.ControlLightLight, KnownColor.ControlDarkDark, KnownColor.ControlLight, KnownColor.InfoText, KnownColor.Info,
+            0, KnownColor.HotTrack, KnownColor.GradientActiveCaption, KnownColor.GradientInactiveCaption, KnownColor.MenuHighlight,
+            KnownColor.MenuBar,
+        };
+
         public static Color DelphiColorToColor(uint delphiColor)
         {
             uint prefix = (delphiColor >> 24) & 0xFF;
@@ -220,7 +232,7 @@ namespace Melnotro.Vcs.SVN.Unicode
                     return Color.Transparent;
                 case 0x80:
                     uint knownColor = delphiColor & 0xFFFFFF;
-                    return Color.FromKnownColor((KnownColor)knownColor);
+                    return knownColor < systemColors.Length ? Color.FromKnownColor(systemColors[knownColor]) : Color.Empty;
             }
 
             int r = (int)delphiColor & 0xFF;

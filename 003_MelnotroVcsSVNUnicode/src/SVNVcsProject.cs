@@ -145,8 +145,10 @@ namespace Melnotro.Vcs.SVN.Unicode
 
         protected override int RemoveImpl(IVcsFileNames fileNames, String comment)
         {
-            SVNProxy.GetInstance().Remove(connectionString, comment, fileNames);
-            return 0;
+            if (SVNProxy.GetInstance().Remove(connectionString, comment, fileNames))
+                return 0;
+            else
+                return -15;
         }
 
         protected override int UnlockImpl(IVcsFileNames fileNames)
