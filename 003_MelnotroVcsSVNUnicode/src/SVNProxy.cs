@@ -479,8 +479,7 @@ namespace Melnotro.Vcs.SVN.Unicode
             List<string> filesAndDirectoriesToCommit = new List<string>();
             bool result = LinkLocalFolderNoCommit(connectionString, localFolderFullPath, filesAndDirectoriesToCommit, folderLinksCreated);
 
-            string dummy;
-            if (!(result && CommitAdded(connectionString, string.Empty, filesAndDirectoriesToCommit, out dummy)))
+            if (!(result && CommitAdded(connectionString, string.Empty, filesAndDirectoriesToCommit, out _)))
             {
                 RevertAdded(connectionString, string.Empty, filesAndDirectoriesToCommit);
                 result = false;
