@@ -105,6 +105,7 @@ namespace Melnotro.Vcs.SVN.Unicode.Tests
             Assert.Equal("x", File.ReadAllText(P("out", "x.txt")));
             Assert.Equal(0, Provider.Download(Url, "imported/x.txt", P("down")));
             Assert.Equal("x", File.ReadAllText(P("down", "x.txt")));
+            Assert.Equal(-15, Provider.Download(Url, "imported/missing.txt", P("down")));
             Assert.Equal("", Project(P("src", "in", "x.txt")).Export(P("src", "in", "x.txt"), P("file")));
             Assert.Equal("x", File.ReadAllText(P("file", "x.txt")));
 

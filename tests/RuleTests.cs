@@ -52,6 +52,7 @@ namespace Melnotro.Vcs.SVN.Unicode.Tests
         [InlineData("relative", "/w/", "/w/", "")]
         [InlineData("starts", "file:///R", "file:///r/x", "True")]
         [InlineData("starts", "svn://h/R", "svn://h/r/x", "False")]
+        [InlineData("starts", "svn://h/r", "svn://h/r2/x", "False")]
         [InlineData("starts", "svn://h/a%20b", "svn://h/a b/c", "True")]
         public void PathRules(string rule, string a, string b, string expected)
         {

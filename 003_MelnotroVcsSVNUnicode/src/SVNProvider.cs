@@ -274,8 +274,7 @@ namespace Melnotro.Vcs.SVN.Unicode
             dummyConnectionString.ImportFrom_FullConnectionString(repositoryAddress, "");
             dummyConnectionString.WorkingCopyFullPath = localDirectory;
             System.IO.Directory.CreateDirectory(localDirectory);
-            SVNProxy.GetInstance(null).Download(dummyConnectionString, fileName);
-            status = 0;
+            if (SVNProxy.GetInstance(null).Download(dummyConnectionString, fileName)) { status = 0; }
             return status;
         }
 

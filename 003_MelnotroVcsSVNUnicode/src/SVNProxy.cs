@@ -351,7 +351,9 @@ namespace Melnotro.Vcs.SVN.Unicode
                     PErrorReply = !LinkLocalFolderNoCommit(connectionString, Path.GetDirectoryName(fileName), filesAndDirectoriesToCommit, folderLinksCreated);
                     if (PErrorReply)
                         break;
-                    AddFile(connectionString, fileName, filesAndDirectoriesToCommit, out reply);
+                    PErrorReply = AddFile(connectionString, fileName, filesAndDirectoriesToCommit, out reply) == AddedFileReturn.afrFailed;
+                    if (PErrorReply)
+                        break;
                 }
             }
 

@@ -188,6 +188,8 @@ namespace Melnotro.Vcs.SVN.Unicode
         {
             folderURL = URLDecode(folderURL);
             url = URLDecode(url);
+            folderURL = folderURL.TrimEnd('/') + '/'; // whole folder names: a vault at .../repo is not the vault of .../repo2
+            url = url.TrimEnd('/') + '/';
 
             if (folderURL.StartsWith("file:", StringComparison.OrdinalIgnoreCase))
                 return url.StartsWith(folderURL, StringComparison.OrdinalIgnoreCase);
