@@ -368,10 +368,7 @@ namespace Melnotro.Vcs.SVN.Unicode
                     if (!filesAndDirectoriesToCommit.Contains(fileName))
                         filesAndDirectoriesToCommit.Add(fileName);
                 }
-                string commitReply;
-                PErrorReply = !CommitAdded(connectionString, comment, filesAndDirectoriesToCommit, out commitReply);
-                if (PErrorReply)
-                    reply = commitReply;
+                PErrorReply = !CommitAdded(connectionString, comment, filesAndDirectoriesToCommit, out reply);
             }
 
             if (PErrorReply)
