@@ -41,7 +41,7 @@ namespace Melnotro.Vcs.SVN.Unicode
         bool Add(string path, bool forceAdd, bool recursive, out string reply);
 
         /// <summary>
-        /// 将指定的warehouse的文件checkout到本地
+        /// 将指定的repository的文件checkout到本地
         /// </summary>
         /// <param name="svnPath">要被checkout的路径</param>
         /// <param name="checkoutTo">checkout的目标路径</param>

@@ -50,9 +50,9 @@ namespace Melnotro.Vcs.SVN.Unicode
             if (onImportError != String.Empty)
             {
                 DXP.Utils.ShowError(onImportError);
-                List<String> lockedFileLinks = new List<String>();
-                lockedFileLinks.Add(localPath);
-                SVNProxy.GetInstance(null).RevertFolderLinks(lockedFileLinks);
+                List<String> folderLinks = new List<String>();
+                folderLinks.Add(localPath);
+                SVNProxy.GetInstance(null).RevertFolderLinks(folderLinks);
                 if (createError == String.Empty)
                     SVNProxy.GetInstance(null).DeleteModule(root);
             }
@@ -142,12 +142,12 @@ namespace Melnotro.Vcs.SVN.Unicode
             root.ImportFrom_FullConnectionString(fullRepositoryPath);
             root.UserName = UserName;
             root.Password = Password;
-            SvnRunFlags dwOptions = new SvnRunFlags();
+            SvnRunFlags flags = new SvnRunFlags();
             if (GetRepositoryTypeImpl() == DXP.TRepositoryType.RT_LAN)
-                dwOptions.Add(SvnRunFlag.eSvnRun_SuppressPasswordPrompt);
+                flags.Add(SvnRunFlag.eSvnRun_SuppressPasswordPrompt);
 
             string statusError = string.Empty;
-            if (SVNProxy.GetInstance(null).CheckRepositoryWithReply(root, dwOptions, out statusError))
+            if (SVNProxy.GetInstance(null).CheckRepositoryWithReply(root, flags, out statusError))
                 return string.Empty;
             else
                 return statusError;

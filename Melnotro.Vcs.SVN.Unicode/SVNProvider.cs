@@ -466,7 +466,7 @@ namespace Melnotro.Vcs.SVN.Unicode
         [DispId(1185)]
         public bool RunModuleSelectForm(object svnConnectionString, ref string directoryInRepository)
         {
-            bool wasCancelled = false;
+            bool wasSelected = false;
             directoryInRepository = string.Empty;
 
             SVNConnectionString connectionString = new SVNConnectionString();
@@ -476,13 +476,13 @@ namespace Melnotro.Vcs.SVN.Unicode
             if (SVNProxy.GetInstance(null).CheckRepositoryShowError(connectionString,null))
             {
                 string dirInRepo = string.Empty;
-                wasCancelled = SVNModuleSelectForm.Run(connectionString, ref dirInRepo);
-                if (wasCancelled) { directoryInRepository = dirInRepo; }
+                wasSelected = SVNModuleSelectForm.Run(connectionString, ref dirInRepo);
+                if (wasSelected) { directoryInRepository = dirInRepo; }
             }
 
             CopyConnectionStringFields(connectionString, svnConnectionString as ISVNConnectionString);
 
-            return wasCancelled;
+            return wasSelected;
         }
 
         [DispId(1186)]

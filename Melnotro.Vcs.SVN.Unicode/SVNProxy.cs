@@ -47,7 +47,7 @@ namespace Melnotro.Vcs.SVN.Unicode
                     // 32bit: "x86"; 64bit: "x64"
                     string bitness = IntPtr.Size == 4 ? "x86" : "x64";
                     string svnVersion = string.Empty;
-                    // The specific vesion string would be something like: 'Version=1.8.5.9'
+                    // The specific version string would be something like: 'Version=1.8.5.9'
                     if (args.Name.IndexOf("Version=1.7") >= 0)
                         svnVersion = "1.7." + bitness;
                     else if (args.Name.IndexOf("Version=1.8") >= 0)
@@ -96,9 +96,9 @@ namespace Melnotro.Vcs.SVN.Unicode
             try
             {
                 string rp = SVNUtil.SlashesToBackSlashes(relativePath);
-                string[] RelativePaths = rp.Split('\\');
+                string[] relativePathParts = rp.Split('\\');
 
-                foreach (string relativePathPart in RelativePaths)
+                foreach (string relativePathPart in relativePathParts)
                 {
                     connectionStringForDirectory.WorkingCopyFullPath = SVNUtil.AppendSubDirectory(connectionStringForDirectory.WorkingCopyFullPath, relativePathPart, '\\');
                     connectionStringForDirectory.SubDirectoryInRepository = SVNUtil.AppendSubDirectory(connectionStringForDirectory.SubDirectoryInRepository, relativePathPart, '/');
@@ -129,10 +129,10 @@ namespace Melnotro.Vcs.SVN.Unicode
 
         string DoCreateRepository(CreateRepositorySettings settings)
         {
-            string dummy;
+            string reply;
             // Create repository; no user name, password is required in case of local folder
-            bool result = sharpSVNProxy18.CreateRepository(settings.Folder, out dummy);
-            if (!result) return dummy;
+            bool result = sharpSVNProxy18.CreateRepository(settings.Folder, out reply);
+            if (!result) return reply;
             return string.Empty;
         }
 
@@ -169,13 +169,13 @@ namespace Melnotro.Vcs.SVN.Unicode
                 // logic. We deal with that by converting the path to that format first and 
                 // recursion is used to ensure the local folder is mapped in the repository, 
                 // but the folder structure is not duplicated as in 'dual/dual/dual_copy_4'.
-                string relativePath1 = SVNUtil.BackSlashesToSlashes(SVNUtil.ExtractRelativePath(SVNUtil.IncludeTrailingPathDelimiter(connectionString.WorkingCopyFullPath),
+                string relativePath = SVNUtil.BackSlashesToSlashes(SVNUtil.ExtractRelativePath(SVNUtil.IncludeTrailingPathDelimiter(connectionString.WorkingCopyFullPath),
                     SVNUtil.IncludeTrailingPathDelimiter(localFolderFullPath)));
 
                 string url = connectionString.ExportTo_URL(""); // do not include credentials
-                string dummy1 = SVNUtil.URLDecode(url);
-                SVNUtil.AppendSubDirectory(dummy1, relativePath1, '/');
-                result = AddAllDirectories(connectionString, relativePath1, filesAndDirectoriesToCommit, directoriesToRevert);
+                string decodedUrl = SVNUtil.URLDecode(url);
+                SVNUtil.AppendSubDirectory(decodedUrl, relativePath, '/');
+                result = AddAllDirectories(connectionString, relativePath, filesAndDirectoriesToCommit, directoriesToRevert);
             }
             return result;
         }
@@ -251,13 +251,13 @@ namespace Melnotro.Vcs.SVN.Unicode
 
         public bool CheckRepositoryShowError(SVNConnectionString connectionString, ErrorSet errorIgnore = null)
         {
-            string dummy;
-            bool result = connectionString.SharpSVNProxy.GetList(connectionString.ExportTo_URL(""), false, out dummy) != null;
+            string reply;
+            bool result = connectionString.SharpSVNProxy.GetList(connectionString.ExportTo_URL(""), false, out reply) != null;
             if (!result)
-                result = connectionString.SharpSVNProxy.CheckRepository(connectionString.UserName, connectionString.Password, connectionString.ExportTo_URL(""), out dummy);
+                result = connectionString.SharpSVNProxy.CheckRepository(connectionString.UserName, connectionString.Password, connectionString.ExportTo_URL(""), out reply);
 
             if (!result)
-                Utils.ShowError(dummy, "SVN Error");
+                Utils.ShowError(reply, "SVN Error");
 
             return result;
         }
@@ -273,19 +273,19 @@ namespace Melnotro.Vcs.SVN.Unicode
 
         public bool Checkout(SVNConnectionString connectionString, bool logError, bool showDialog)
         {
-            string dummy;
-            bool bSuccess = connectionString.SharpSVNProxy.Checkout(connectionString.ExportTo_FullConnectionString(false), connectionString.WorkingCopyFullPath, showDialog, out dummy);
+            string reply;
+            bool bSuccess = connectionString.SharpSVNProxy.Checkout(connectionString.ExportTo_FullConnectionString(false), connectionString.WorkingCopyFullPath, showDialog, out reply);
             if (logError && !bSuccess)
-                Utils.ShowError(dummy, "SVN Error");
+                Utils.ShowError(reply, "SVN Error");
             return bSuccess;
         }
 
         public bool Download(SVNConnectionString connectionString, string fileName)
         {
-            string dummy;
-            bool bSuccess = connectionString.SharpSVNProxy.Export(connectionString.ExportTo_URL(fileName), connectionString.WorkingCopyFullPath, out dummy);
+            string reply;
+            bool bSuccess = connectionString.SharpSVNProxy.Export(connectionString.ExportTo_URL(fileName), connectionString.WorkingCopyFullPath, out reply);
             if (!bSuccess)
-                Utils.ShowError(dummy, "SVN Error");
+                Utils.ShowError(reply, "SVN Error");
             return bSuccess;
         }
         public bool ShallowCheckOut(SVNConnectionString connectionString)
@@ -295,9 +295,9 @@ namespace Melnotro.Vcs.SVN.Unicode
 
         public string Import(SVNConnectionString connectionString, string directory, string comment)
         {
-            string dummy;
-            if (!connectionString.SharpSVNProxy.CreateDirectory(connectionString.ExportTo_URL(""), comment, out dummy))
-                return dummy;
+            string reply;
+            if (!connectionString.SharpSVNProxy.CreateDirectory(connectionString.ExportTo_URL(""), comment, out reply))
+                return reply;
 
             IVcsFileNames fileNames = new VcsFileNames();
             foreach (string fileName in Directory.GetFiles(directory, "*", SearchOption.AllDirectories))
@@ -307,21 +307,21 @@ namespace Melnotro.Vcs.SVN.Unicode
 
         public string Export(SVNConnectionString connectionString, string fileName, string directory)
         {
-            string dummy;
-            bool bSuccess = connectionString.SharpSVNProxy.Export(fileName, directory, out dummy);
+            string reply;
+            bool bSuccess = connectionString.SharpSVNProxy.Export(fileName, directory, out reply);
             if (!bSuccess)
-                return dummy;
+                return reply;
 
             return string.Empty;
         }
 
         public string ExportFolder(SVNConnectionString connectionString, string directory, bool logError, SvnRunFlags flags)
         {
-            string dummy;
-            bool bSuccess = connectionString.SharpSVNProxy.Export(connectionString.ExportTo_URL(""), directory, out dummy);
+            string reply;
+            bool bSuccess = connectionString.SharpSVNProxy.Export(connectionString.ExportTo_URL(""), directory, out reply);
             if (logError && !bSuccess)
-                Utils.ShowError(dummy, "SVN Error");
-            return bSuccess ? string.Empty : dummy;
+                Utils.ShowError(reply, "SVN Error");
+            return bSuccess ? string.Empty : reply;
         }
 
         public string DeleteInRepository(SVNConnectionString connectionString, List<string> repositoryFullPaths, string comment)
@@ -336,30 +336,30 @@ namespace Melnotro.Vcs.SVN.Unicode
         public string AddFiles(SVNConnectionString connectionString, string comment, IVcsFileNames fileNames, bool commit = true)
         {
             string reply = string.Empty;
-            bool PErrorReply = false;
+            bool failed = false;
             List<string> filesAndDirectoriesToCommit = new List<string>();
             List<string> filesAndDirectoriesToRevert = new List<string>();
             List<string> folderLinksCreated = new List<string>();
 
-            PErrorReply = !LinkLocalFolderNoCommit(connectionString, connectionString.WorkingCopyFullPath, filesAndDirectoriesToCommit, folderLinksCreated);
+            failed = !LinkLocalFolderNoCommit(connectionString, connectionString.WorkingCopyFullPath, filesAndDirectoriesToCommit, folderLinksCreated);
 
-            if (!PErrorReply)
+            if (!failed)
             {
                 for (int fileIndex = 0; fileIndex < fileNames.GetCount(); fileIndex++)
                 {
                     string fileName = fileNames.GetItems(fileIndex);
-                    PErrorReply = !LinkLocalFolderNoCommit(connectionString, Path.GetDirectoryName(fileName), filesAndDirectoriesToCommit, folderLinksCreated);
-                    if (PErrorReply)
+                    failed = !LinkLocalFolderNoCommit(connectionString, Path.GetDirectoryName(fileName), filesAndDirectoriesToCommit, folderLinksCreated);
+                    if (failed)
                         break;
-                    PErrorReply = AddFile(connectionString, fileName, filesAndDirectoriesToCommit, out reply) == AddedFileReturn.afrFailed;
-                    if (PErrorReply)
+                    failed = AddFile(connectionString, fileName, filesAndDirectoriesToCommit, out reply) == AddedFileReturn.afrFailed;
+                    if (failed)
                         break;
                 }
             }
 
             filesAndDirectoriesToRevert.AddRange(filesAndDirectoriesToCommit);
 
-            if (commit && !PErrorReply)
+            if (commit && !failed)
             {
                 // Add the validated files to the list to commit
                 for (int fileIndex = 0; fileIndex < fileNames.GetCount(); fileIndex++)
@@ -368,10 +368,10 @@ namespace Melnotro.Vcs.SVN.Unicode
                     if (!filesAndDirectoriesToCommit.Contains(fileName))
                         filesAndDirectoriesToCommit.Add(fileName);
                 }
-                PErrorReply = !CommitAdded(connectionString, comment, filesAndDirectoriesToCommit, out reply);
+                failed = !CommitAdded(connectionString, comment, filesAndDirectoriesToCommit, out reply);
             }
 
-            if (PErrorReply)
+            if (failed)
             {
                 RevertAdded(connectionString, comment, filesAndDirectoriesToRevert);
                 RevertFolderLinks(folderLinksCreated);
@@ -380,11 +380,11 @@ namespace Melnotro.Vcs.SVN.Unicode
             return reply;
         }
 
-        public void RevertFolderLinks(List<string> fileNames)
+        public void RevertFolderLinks(List<string> folderLinks)
         {
-            foreach (string fileName in fileNames)
+            foreach (string folder in folderLinks)
             {
-                string dir = Utils.AddSlash(fileName, '\\');
+                string dir = Utils.AddSlash(folder, '\\');
                 if (System.IO.Directory.Exists(dir + ".svn"))
                     System.IO.Directory.Delete(dir + ".svn");
                 if (System.IO.Directory.Exists(dir + "_svn"))
@@ -488,13 +488,13 @@ namespace Melnotro.Vcs.SVN.Unicode
 
         public string Commit(SVNConnectionString connectionString, string comment, IVcsFileNames fileNames, bool showError = true)
         {
-            string dummy = string.Empty;
-            bool result = connectionString.SharpSVNProxy.Commit(fileNames, comment, connectionString.UserName, connectionString.Password, out dummy);
+            string reply = string.Empty;
+            bool result = connectionString.SharpSVNProxy.Commit(fileNames, comment, connectionString.UserName, connectionString.Password, out reply);
             if (!result)
             {
                 if (showError)
-                    Utils.ShowError(dummy, "SVN Error");
-                return dummy;
+                    Utils.ShowError(reply, "SVN Error");
+                return reply;
             }
 
             return String.Empty;
@@ -763,10 +763,10 @@ namespace Melnotro.Vcs.SVN.Unicode
 
         public bool ExtractRevision(SVNConnectionString connectionString, string fileName, string revision, string revisionFileName, IVcsProject vcsProject)
         {
-            IVcsManager dum = null;
-            if (!SVNUtil.GetVcsManager(ref dum))
+            IVcsManager vcsManager = null;
+            if (!SVNUtil.GetVcsManager(ref vcsManager))
                 return false;
-            string repositoryLocation = dum.GetLocationInRepository(vcsProject, Path.GetDirectoryName(fileName)) + '/' + Path.GetFileName(fileName);
+            string repositoryLocation = vcsManager.GetLocationInRepository(vcsProject, Path.GetDirectoryName(fileName)) + '/' + Path.GetFileName(fileName);
 
             return connectionString.SharpSVNProxy.ExtractRevision(repositoryLocation, Int32.Parse(revision), revisionFileName);
         }
@@ -1014,8 +1014,8 @@ namespace Melnotro.Vcs.SVN.Unicode
             IVcsFileNames tempFiles = connectionString.SharpSVNProxy.GetList(repositoryFullPath, recursive, out reply);
             if (tempFiles != null)
             {
-                for (int I = 0, count = tempFiles.GetCount(); I < count; I++)
-                    files.Add(tempFiles.GetItems(I));
+                for (int i = 0, count = tempFiles.GetCount(); i < count; i++)
+                    files.Add(tempFiles.GetItems(i));
 
                 return true;
             }

@@ -190,13 +190,13 @@ namespace Melnotro.Vcs.SVN.Unicode
             String location;
             String root;
             String uuid;
-            String lastChangedRevision;
+            String revision;
             int activeRevision = 0;
-            if (SVNProxy.GetInstance(thread).Info(connectionString, fileName, thread, out location, out root, out uuid, out lastChangedRevision))
+            if (SVNProxy.GetInstance(thread).Info(connectionString, fileName, thread, out location, out root, out uuid, out revision))
             {
                 // if file doesn't exist this might be new file that wasn't yet added/committed
                 if (File.Exists(fileName))
-                    activeRevision = SVNUtil.StrToIntDef(lastChangedRevision, 0);
+                    activeRevision = SVNUtil.StrToIntDef(revision, 0);
             }
             else
             {
@@ -420,9 +420,9 @@ namespace Melnotro.Vcs.SVN.Unicode
             if (location == String.Empty)
                 return;
 
-            List<String> listEnties = new List<String>();
-            SVNProxy.GetInstance().List(connString, location, listEnties, false);
-            foreach (String item in listEnties)
+            List<String> listEntries = new List<String>();
+            SVNProxy.GetInstance().List(connString, location, listEntries, false);
+            foreach (String item in listEntries)
             {
                 if (!String.IsNullOrEmpty(item) && (!item.EndsWith("/")))
                     fileNames.Add(Path.Combine(localFolderFullPath, item));
@@ -466,9 +466,9 @@ namespace Melnotro.Vcs.SVN.Unicode
             String location;
             String root;
             String uuid;
-            String lastChangedRevision;
+            String revision;
 
-            if (!SVNProxy.GetInstance().Info(connectionString, filename, null, out location, out root, out uuid, out lastChangedRevision))
+            if (!SVNProxy.GetInstance().Info(connectionString, filename, null, out location, out root, out uuid, out revision))
                 return String.Empty;
 
             return location.Replace(root, uuid);
