@@ -84,8 +84,7 @@ namespace Melnotro.Vcs.SVN.Unicode
 
         protected override bool SupportsServiceImpl(string argServiceName)
         {
-			bool b = base.SupportsServiceImpl(argServiceName);
-			return b || (argServiceName == "VcsFileNames");
+			return base.SupportsServiceImpl(argServiceName) || (argServiceName == "VcsFileNames");
 		}
 
     }

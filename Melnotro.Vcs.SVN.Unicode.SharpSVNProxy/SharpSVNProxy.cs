@@ -663,8 +663,7 @@ namespace Melnotro.Vcs.SVN.Unicode
                         {
                             uri = info[0].Uri.AbsoluteUri;
                             repositoryRoot = info[0].RepositoryRoot.AbsoluteUri;
-                            Guid repositoryId = info[0].RepositoryId;
-                            repositoryGuid = repositoryId.ToString();
+                            repositoryGuid = info[0].RepositoryId.ToString();
                             revision = info[0].Revision.ToString();
                             return true;
                         }
@@ -677,8 +676,7 @@ namespace Melnotro.Vcs.SVN.Unicode
                         {
                             uri = info[0].Uri.AbsoluteUri;
                             repositoryRoot = info[0].RepositoryRoot.AbsoluteUri;
-                            Guid repositoryId = info[0].RepositoryId;
-                            repositoryGuid = repositoryId.ToString();
+                            repositoryGuid = info[0].RepositoryId.ToString();
                             revision = info[0].Revision.ToString();
                             return true;
                         }

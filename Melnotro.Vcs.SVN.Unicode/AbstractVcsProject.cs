@@ -120,8 +120,7 @@ namespace Melnotro.Vcs.SVN.Unicode
         public ITransportSet Internal_GetStatus(string fileName, Object thread)
         {
             TVCSStatusSet tset = this.GetStatus(fileName, thread as IVcsBackgroundThread);
-            ITransportSet tts = new TransportSet(SetHelper<TVCSStatus>.GetSetMask(tset, (int)TVCSStatus.Unknown));
-            return tts;
+            return new TransportSet(SetHelper<TVCSStatus>.GetSetMask(tset, (int)TVCSStatus.Unknown));
         }
         
         [EditorBrowsable(EditorBrowsableState.Never)]
@@ -143,15 +142,14 @@ namespace Melnotro.Vcs.SVN.Unicode
         public ITransportSet Internal_GetStatusWithPrefetch(string fileName, Object thread)
         {
             TVCSStatusSet tset = this.GetStatusWithPrefetch(fileName, thread as IVcsBackgroundThread);
-            ITransportSet tts = new TransportSet(SetHelper<TVCSStatus>.GetSetMask(tset, (int)TVCSStatus.Unknown));
-            return tts;
+            return new TransportSet(SetHelper<TVCSStatus>.GetSetMask(tset, (int)TVCSStatus.Unknown));
         }
 
         [EditorBrowsable(EditorBrowsableState.Never)]
         [DispId(4176)]
         public string Add(Object fileNames, String comment, ITransportSet flags)
         {
-            return AddImpl(fileNames as IVcsFileNames, comment, new TVcsAddFlagSet(SetHelper<TVcsAddFlag>.GetEnumSet((ITransportSet)flags, (int)TVcsAddFlag.afInitializeIfNecessary)));
+            return AddImpl(fileNames as IVcsFileNames, comment, new TVcsAddFlagSet(SetHelper<TVcsAddFlag>.GetEnumSet(flags, (int)TVcsAddFlag.afInitializeIfNecessary)));
         }
 
         [DispId(1109)]

@@ -186,12 +186,11 @@ namespace Melnotro.Vcs.SVN.Unicode
                 {
                     if (!String.IsNullOrEmpty(workingCopyFullPath) && !workingCopyFullPath.StartsWith("DXP:") && System.IO.Directory.Exists(workingCopyFullPath))
                     {
-                        String RepoUrl, WCRootPath, WCURL, SVNRevisionStr;
-                        if (SVNProxy.SharpSVNProxy19.GetInfo(workingCopyFullPath, out RepoUrl, out WCRootPath, out WCURL, out SVNRevisionStr, out _))
+                        if (SVNProxy.SharpSVNProxy19.GetInfo(workingCopyFullPath, out _, out _, out _, out _, out _))
                             sharpSVNProxy = SVNProxy.SharpSVNProxy19;
-                        else if (SVNProxy.SharpSVNProxy18.GetInfo(workingCopyFullPath, out RepoUrl, out WCRootPath, out WCURL, out SVNRevisionStr, out _))
+                        else if (SVNProxy.SharpSVNProxy18.GetInfo(workingCopyFullPath, out _, out _, out _, out _, out _))
                             sharpSVNProxy = SVNProxy.SharpSVNProxy18;
-                        else if (SVNProxy.SharpSVNProxy17.GetInfo(workingCopyFullPath, out RepoUrl, out WCRootPath, out WCURL, out SVNRevisionStr, out _))
+                        else if (SVNProxy.SharpSVNProxy17.GetInfo(workingCopyFullPath, out _, out _, out _, out _, out _))
                             sharpSVNProxy = SVNProxy.SharpSVNProxy17;
                         else
                             sharpSVNProxy = SVNProxy.SharpSVNProxy19;
@@ -223,8 +222,6 @@ namespace Melnotro.Vcs.SVN.Unicode
         #region Exposed Methods
         public string ExportTo_FullConnectionString(bool withPassword)
         {
-            String retVal = String.Empty;
-
             if (HasConnectionInfo())
             {
                 String passwordInRepo = String.Empty;
@@ -244,7 +241,7 @@ namespace Melnotro.Vcs.SVN.Unicode
                 }
             }
 
-            return retVal;
+            return String.Empty;
         }
 
         public string ExportTo_URL(string subItemToConnection = "")

@@ -216,8 +216,7 @@ namespace Melnotro.Vcs.SVN.Unicode
 
         protected override bool CreateRepositorySilentlyImpl(ref string repositoryAddress, bool data)
         {
-            var result = SVNProxy.GetInstance(null).CreateRepositorySilently(repositoryAddress, data);
-            return result == string.Empty ;
+            return SVNProxy.GetInstance(null).CreateRepositorySilently(repositoryAddress, data) == string.Empty;
 
         }
 

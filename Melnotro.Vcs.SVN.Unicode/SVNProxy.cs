@@ -95,8 +95,7 @@ namespace Melnotro.Vcs.SVN.Unicode
 
             try
             {
-                string rp = SVNUtil.SlashesToBackSlashes(relativePath);
-                string[] relativePathParts = rp.Split('\\');
+                string[] relativePathParts = SVNUtil.SlashesToBackSlashes(relativePath).Split('\\');
 
                 foreach (string relativePathPart in relativePathParts)
                 {
@@ -107,8 +106,7 @@ namespace Melnotro.Vcs.SVN.Unicode
                         if (Checkout(connectionStringForDirectory, false, false))
                             continue;
 
-                        string dummy;
-                        result = connectionString.SharpSVNProxy.Add(connectionStringForDirectory.WorkingCopyFullPath, true, false, out dummy);
+                        result = connectionString.SharpSVNProxy.Add(connectionStringForDirectory.WorkingCopyFullPath, true, false, out _);
                         if (result)
                         {
                             filesAndDirectoriesToCommit.Add(connectionStringForDirectory.WorkingCopyFullPath);
@@ -236,8 +234,7 @@ namespace Melnotro.Vcs.SVN.Unicode
 
         public bool CheckRepository(SVNConnectionString connectionString, SvnRunFlags flags)
         {
-            string dummy;
-            return connectionString.SharpSVNProxy.GetList(connectionString.ExportTo_URL(""), false, out dummy) != null;
+            return connectionString.SharpSVNProxy.GetList(connectionString.ExportTo_URL(""), false, out _) != null;
         }
 
         public bool CheckRepositoryWithReply(SVNConnectionString connectionString, SvnRunFlags flags, out string reply)
@@ -594,8 +591,7 @@ namespace Melnotro.Vcs.SVN.Unicode
 
         public bool Info(SVNConnectionString connectionString, string fileName, IVcsBackgroundThread thread, out string uri, out string repositoryRoot, out string repositoryGuid, out string revision)
         {
-            string dummy;
-            return connectionString.SharpSVNProxy.GetInfo(fileName, out uri, out repositoryRoot, out repositoryGuid, out revision, out dummy);
+            return connectionString.SharpSVNProxy.GetInfo(fileName, out uri, out repositoryRoot, out repositoryGuid, out revision, out _);
         }
 
         private string DoLock(SVNConnectionString connectionString, IVcsFileNames fileNames, string comment, bool forceLock = false)
@@ -698,8 +694,7 @@ namespace Melnotro.Vcs.SVN.Unicode
             logItems = null;
             try
             {
-                string dummy;
-                return connectionString.SharpSVNProxy.GetLog(new Uri(url), out logItems, out dummy);
+                return connectionString.SharpSVNProxy.GetLog(new Uri(url), out logItems, out _);
             }
             catch
             {
@@ -793,8 +788,7 @@ namespace Melnotro.Vcs.SVN.Unicode
 
         public IVcsFileNames GetModuleList(SVNConnectionString connectionString, string modulePath)
         {
-            string dummy;
-            return connectionString.SharpSVNProxy.GetList(connectionString.ExportTo_URL("") + modulePath, false, out dummy);
+            return connectionString.SharpSVNProxy.GetList(connectionString.ExportTo_URL("") + modulePath, false, out _);
         }
 
         public bool DecodeRepositoryInfo(string info, ref string method, ref string userName, ref string password, ref string port, ref string path)

@@ -22,7 +22,6 @@ namespace Melnotro.Vcs.SVN.Unicode
         {
             Directory.CreateDirectory(connectionString.WorkingCopyFullPath);
             string oldDirectory = Directory.GetCurrentDirectory();
-            string result = String.Empty;
             try
             {
                 Directory.SetCurrentDirectory(connectionString.WorkingCopyFullPath);
@@ -34,7 +33,7 @@ namespace Melnotro.Vcs.SVN.Unicode
                 Directory.SetCurrentDirectory(oldDirectory);
             }
 
-            return result;
+            return String.Empty;
         }
 
         #endregion
@@ -371,7 +370,7 @@ namespace Melnotro.Vcs.SVN.Unicode
             if (path == null)
                 path = String.Empty;
             connectionString.WorkingCopyFullPath = localPath;
-            connectionString.ImportFrom_FullConnectionString(designVault.GetRepositoryAddress().TrimEnd(Convert.ToChar("/")) + "/" + path.TrimStart(Convert.ToChar("/")),"");
+            connectionString.ImportFrom_FullConnectionString(designVault.GetRepositoryAddress().TrimEnd('/') + "/" + path.TrimStart('/'),"");
             return DoCheckoutProject(true, true);
         }
 
